@@ -1,0 +1,37 @@
+using ProactiveMonitoringLibrary.WMI.Property;
+using ProactiveMonitoringLibrary.WMI.Win32_WMI;
+using ORMi;
+
+namespace ProactiveMonitoringLibrary.MonitorItem
+{
+    public class SerialPortMonitor
+    {
+        public static List<SerialPortProperty> GetSerialPortStatus()
+        {
+            var server = new WMIHelper("root/WMI");
+
+            List<MSSerial_PortName> seriaPortNames = new List<MSSerial_PortName>();
+
+            seriaPortNames = server.Query<MSSerial_PortName>().ToList();
+
+            List<SerialPortProperty> serialPortInstances = new List<SerialPortProperty>();
+
+            foreach (var item in seriaPortNames)
+            {
+                SerialPortProperty serialPortInstance = new SerialPortProperty();
+                serialPortInstance.Name = item.PortName;
+                serialPortInstance.InstanceName = item.InstanceName;
+
+                var comInfo = server.Query<MSSerial_CommInfo>().Where(x => x.InstanceName.CompareTo(serialPortInstance.InstanceName) == 0).FirstOrDefault();
+                serialPortInstance.BaudRate = comInfo.BaudRate;
+                serialPortInstance.BitsPerByte = comInfo.BitsPerByte;
+                serialPortInstance.IsBusy = comInfo.IsBusy;
+                serialPortInstance.StopBits = comInfo.StopBits;
+
+                serialPortInstances.Add(serialPortInstance);
+            }
+
+            return serialPortInstances;
+        }
+    }
+}
