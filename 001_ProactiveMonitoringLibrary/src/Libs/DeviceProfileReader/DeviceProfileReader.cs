@@ -29,7 +29,7 @@ namespace ProactiveMonitoringLibrary.DeviceProfile
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
             // Read configuration
-            var configFile = File.ReadAllText($@".\DeviceProfile\DeviceProfile[{ModelName}].json");
+            var configFile = File.ReadAllText(Path.Combine("DeviceProfile", $"DeviceProfile[{ModelName}].json"));
             dynamic reader = JsonConvert.DeserializeObject(configFile);
 
             return reader;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Management;
 using System.Runtime.Versioning;
 using DiskInfoLibWinRT;
-using Windows.Storage;
 using ProactiveMonitoringLibrary.DeviceProfile;
 using ProactiveMonitoringLibrary.WMI.Property;
 using ProactiveMonitoringLibrary.WMI.Win32_WMI;

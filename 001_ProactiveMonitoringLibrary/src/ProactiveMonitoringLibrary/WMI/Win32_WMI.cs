@@ -1,9 +1,7 @@
 using ORMi;
 
-namespace ProactiveMonitoringLibrary.WMI
+namespace ProactiveMonitoringLibrary.WMI.Win32_WMI
 {
-    public class Win32_WMI
-    {
         [WMIClass("MSSerial_CommInfo")]
         public class MSSerial_CommInfo : WMIInstance
         {
@@ -73,6 +71,16 @@ namespace ProactiveMonitoringLibrary.WMI
 
             [WMIProperty("TotalVisibleMemorySize")]
             public long TotalVisibleMemorySize { get; set; }
+        }
+
+        [WMIClass("Win32_PerfFormattedData_PerfOS_Processor")]
+        public class Win32PerfFormattedDataPerfOSProcessor : WMIInstance
+        {
+            [WMIProperty("Name")]
+            public string Name { get; set; }
+
+            [WMIProperty("PercentProcessorTime")]
+            public int PercentProcessorTime { get; set; }
         }
 
         [WMIClass("Win32_PerfFormattedData_Tcpip_NetworkInterface")]
@@ -159,5 +167,4 @@ namespace ProactiveMonitoringLibrary.WMI
             [WMIProperty("PNPDeviceID")]
             public string PNPDeviceID { get; set; }
         }
-    }
 }

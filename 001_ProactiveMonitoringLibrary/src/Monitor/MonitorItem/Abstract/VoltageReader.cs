@@ -1,5 +1,4 @@
 using ProactiveMonitoringLibrary.DeviceProfile;
-using ProactiveMonitoringLibrary.LogProvider;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
