@@ -83,7 +83,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem
             String result = _diskPartManager.SendCommand("list volume");
             if (result != "")
             {
-                Regex rx = new Regex(@"Volume\s+(\d+)\s+([A-Z]?)\s+(.*?)\s+(\w+)\s+(\w+)\s+([\d.]+ [A-Z]+)\s+(\w+)[ \t]*(\w+)?");
+                Regex rx = new Regex(@"Volume\s+(\d+)\s+([A-Z]?)\s+(.*?)\s+(\w+)\s+([\w-]+)\s+([\d.]+ [A-Z]+)\s+(\w+)[ \t]*(\w+)?");
                 MatchCollection matches = rx.Matches(result);
                 var raidTypes = new[] { "Mirror", "Stripe", "Spanned", "RAID-5" };
 
