@@ -123,12 +123,18 @@ public sealed class Machine : IDisposable
         Assert.Empty(EventLog());
         Edit(configurationClass, i => (string?)i["Name"] == name, alarm);
         await RunCycle(monitorAsync);
-        for (int i = 0; i < 50 && AlarmCount() == 0; i++)
+        Assert.Equal(1, await WaitForAlarms(1));
+        Assert.Contains(EventLog(), line => line.Split('\t')[1] == "Warning" && line.Split('\t')[2] == eventID.ToString());
+    }
+
+    /* The alarm program runs on its own: waits until it has run that often */
+    public async Task<int> WaitForAlarms(int count)
+    {
+        for (int i = 0; i < 50 && AlarmCount() < count; i++)
         {
             await Task.Delay(100);
         }
-        Assert.Contains(EventLog(), line => line.Split('\t')[1] == "Warning" && line.Split('\t')[2] == eventID.ToString());
-        Assert.Equal(1, AlarmCount());
+        return AlarmCount();
     }
 
     /* The native SuperIO stand-in reads the process environment, which Environment.SetEnvironmentVariable leaves alone */
