@@ -68,7 +68,7 @@ public sealed class Machine : IDisposable
         return File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file))!["Instances"]!.AsArray().Select(i => i!.AsObject()).ToList() : [];
     }
 
-    public JsonObject Instance(string className, string name) => Instances(className).Single(i => (string?)i["Name"] == name);
+    public JsonObject Instance(string className, string name) => Instances(className).Single(i => (string)i["Name"] == name);
 
     /* Edits the instances of a class file that match, as a person would */
     public void Edit(string className, Func<JsonObject, bool> match, JsonObject changes, string namespacePath = "root/SelmeriaIPC")
@@ -121,7 +121,7 @@ public sealed class Machine : IDisposable
     public async Task AssertAlarm(Func<CancellationToken, Task> monitorAsync, string configurationClass, string name, JsonObject alarm, int eventID)
     {
         Assert.Empty(EventLog());
-        Edit(configurationClass, i => (string?)i["Name"] == name, alarm);
+        Edit(configurationClass, i => (string)i["Name"] == name, alarm);
         await RunCycle(monitorAsync);
         Assert.Equal(1, await WaitForAlarms(1));
         Assert.Contains(EventLog(), line => line.Split('\t')[1] == "Warning" && line.Split('\t')[2] == eventID.ToString());

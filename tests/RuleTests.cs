@@ -174,8 +174,8 @@ public class RuleTests
         Assert.Equal(["Ethernet", "Ethernet 2"], m.Instances("PM_NetworkConfiguration").Select(c => (string)c["Name"]!));
         Assert.All(m.Instances("PM_NetworkConfiguration"), c => Assert.False((bool)c["EnableAlarm"]!));
 
-        m.Edit("PM_NetworkConfiguration", c => (string?)c["Name"] == "Ethernet", m.BasicAlarm());
-        m.Edit("Win32_NetworkAdapter", a => (string?)a["NetConnectionID"] == "Ethernet 2", new JsonObject { ["NetConnectionID"] = "Ethernet 5" }, "root/CIMV2");
+        m.Edit("PM_NetworkConfiguration", c => (string)c["Name"] == "Ethernet", m.BasicAlarm());
+        m.Edit("Win32_NetworkAdapter", a => (string)a["NetConnectionID"] == "Ethernet 2", new JsonObject { ["NetConnectionID"] = "Ethernet 5" }, "root/CIMV2");
         await Machine.PrepareWmi();
         await Machine.RunCycle(new NetworkMonitorTask().MonitorAsync);
 
