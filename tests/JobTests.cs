@@ -1,4 +1,7 @@
 using Microsoft.Extensions.Logging.Abstractions;
+using ORMi;
+using ProactiveMonitoringLibrary.WMI.EventWatcher;
+using ProactiveMonitoringLibrary.WMI.Property;
 using ProactiveMonitoringService;
 using ProactiveMonitoringService.Tasks;
 using Xunit;
@@ -76,6 +79,12 @@ public class JobTests
         Assert.Equal(("Good", "Samsung SSD 870 EVO 1TB", -1), ((string)plain["HealthStatus"]!, (string)plain["Model"]!, (int)plain["EraseCount"]!));
         Assert.Equal("No Disk", (string)m.Instance("PM_Disk", "Port 3")["SlotStatus"]!);
         await m.AssertAlarm(task.MonitorAsync, "PM_DiskConfiguration", "Port 1", m.BasicAlarm(), 201);
+
+        // A disk that appears after the watcher started is checked, and so are the disks after it
+        DiskWatcher watcher = new();
+        new WMIHelper("root/SelmeriaIPC").AddInstance(new DiskConfigurationProperty { Name = "Port 9", EnableAlarm = true, AlarmProgramPath = m.AlarmProgram });
+        watcher.OnWMIEventArrived([new() { Name = "Port 9", HealthStatus = "Warning" }, new() { Name = "Port 1", HealthStatus = "Warning" }]);
+        Assert.Equal(3, await m.WaitForAlarms(3));
     }
 
     [Fact]
@@ -84,6 +93,8 @@ public class JobTests
         using Machine m = new();
         await Machine.PrepareWmi();
         NetworkMonitorTask task = new();
+        string drivers = Path.Combine(m.Folder, "wmi/root/CIMV2/Win32_PnPSignedDriver.json");
+        File.WriteAllText(drivers, File.ReadAllText(drivers).Replace("[", """[ { "DeviceClass": "NET", "DeviceID": "ROOT\\NET\\0000", "Location": "Virtual" },"""));
         await Machine.RunCycle(task.MonitorAsync);
 
         var connected = m.Instance("PM_Network", "Ethernet");
@@ -105,6 +116,12 @@ public class JobTests
         var first = m.Instance("PM_Partition", drives[0].Name);
         Assert.Equal(drives[0].TotalSize / 1048576, (long)first["TotalSize"]!);
         await m.AssertAlarm(task.MonitorAsync, "PM_PartitionConfiguration", drives[0].Name, m.UpperAlarm(0), 502);
+
+        // Partitions that appear after the watcher started, with or without a configuration, and those after them are checked
+        PartitionWatcher watcher = new();
+        new WMIHelper("root/SelmeriaIPC").AddInstance(new PartitionConfigurationProperty { Name = "/new", EnableUpperAlarm = true, UpperAlarmProgramPath = m.AlarmProgram });
+        watcher.OnWMIEventArrived([new() { Name = "/other", Utilization = 99 }, new() { Name = "/new", Utilization = 99 }, new() { Name = drives[0].Name, Utilization = 99 }]);
+        Assert.Equal(3, await m.WaitForAlarms(3));
     }
 
     [Fact]
@@ -132,6 +149,12 @@ public class JobTests
             ["SW RAID Volume1 Microsoft SW RAID Mirror Healthy", "SW RAID Volume2 Microsoft SW RAID RAID-5 Healthy", "Volume_0000 Intel RST RAID RAID 1 Degraded"],
             m.Instances("PM_RAID").Select(r => $"{r["Name"]} {r["Type"]} {r["Mode"]} {r["RedundancyStatus"]}"));
         await m.AssertAlarm(task.MonitorAsync, "PM_RAIDConfiguration", "Volume_0000", m.BasicAlarm(), 701);
+
+        // Volumes that appear after the watcher started, with or without a configuration, and those after them are checked
+        RAIDWatcher watcher = new();
+        new WMIHelper("root/SelmeriaIPC").AddInstance(new RAIDConfigurationProperty { Name = "Volume_0001", EnableAlarm = true, AlarmProgramPath = m.AlarmProgram });
+        watcher.OnWMIEventArrived([new() { Name = "Volume_0002", RedundancyStatus = "Degraded" }, new() { Name = "Volume_0001", RedundancyStatus = "Degraded" }, new() { Name = "Volume_0000", RedundancyStatus = "Degraded" }]);
+        Assert.Equal(3, await m.WaitForAlarms(3));
     }
 
     [Fact]
@@ -146,6 +169,12 @@ public class JobTests
             ["Volume_0000-0 0 PHYF8123001A480BGN Normal", "Volume_0000-1 1 PHYF8123002B480BGN Failed"],
             m.Instances("PM_RAIDDisk").Select(d => $"{d["Name"]} {d["Port"]} {d["SerialNumber"]} {d["Status"]}"));
         await m.AssertAlarm(task.MonitorAsync, "PM_RAIDDiskConfiguration", "Volume_0000-1", m.BasicAlarm(), 801);
+
+        // Disks that appear after the watcher started, with or without a configuration, and those after them are checked
+        RAIDDiskWatcher watcher = new();
+        new WMIHelper("root/SelmeriaIPC").AddInstance(new RAIDDiskConfigurationProperty { Name = "Volume_0001-0", EnableAlarm = true, AlarmProgramPath = m.AlarmProgram });
+        watcher.OnWMIEventArrived([new() { Name = "Volume_0002-0", Status = "Failed" }, new() { Name = "Volume_0001-0", Status = "Failed" }, new() { Name = "Volume_0000-1", Status = "Failed" }]);
+        Assert.Equal(3, await m.WaitForAlarms(3));
     }
 
     [Fact]
@@ -182,6 +211,11 @@ public class JobTests
 
         Assert.Equal(["CPU 1.8 1.8", "Memory 1.21 1.2", "Mainboard 12.1 12"], m.Instances("PM_Voltage").Select(v => $"{v["Name"]} {v["Voltage"]} {v["ReferenceValue"]}"));
         await m.AssertAlarm(task.MonitorAsync, "PM_VoltageConfiguration", "Mainboard", m.UpperAlarm(12), 1002);
+
+        // A SuperIO read that fails is no reading of 0 V
+        m.Write("hwmonitor.txt", "");
+        await Machine.RunCycle(task.MonitorAsync);
+        Assert.Equal(-1, (double)m.Instance("PM_Voltage", "CPU")["Voltage"]!);
     }
 
     [Fact]

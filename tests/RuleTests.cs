@@ -148,7 +148,7 @@ public class RuleTests
         m.WriteHost("Win32_BaseBoard", "root/CIMV2", new { ConfigOptions = new[] { "TESTBOARD1 rev 2" } });
         m.Write("ipmi-sdr.txt", "VCORE Temp|61|ok|\nDIMM Temp|40.5|ok|\nSystem Temp|33|ok|\nVCCIN CPU|1.79|ok|\nVDDQ ABC|1.2|ok|\nP12V|11.9|ok|\nChassis Status||ok|\n");
 
-        Assert.Equal(["CPU 61", "Memory -1", "Mainboard 33", "PCIE Slot -1"], new TemperatureMonitor().GetTemperatureStatus().Select(t => $"{t.Name} {t.Temperature}"));
+        Assert.Equal(["CPU 61", "Memory 40", "Mainboard 33", "PCIE Slot -1"], new TemperatureMonitor().GetTemperatureStatus().Select(t => $"{t.Name} {t.Temperature}"));
         Assert.Equal(["CPU 1.79", "Memory 1.2", "Mainboard 11.9"], new VoltageMonitor().GetVoltageStatus().Select(v => $"{v.Name} {v.Voltage}"));
         Assert.Equal("OK", Assert.Single(new ChassisIntrusionMonitor().GetChassisIntrusionStatus()).Status);
 

@@ -27,7 +27,7 @@ namespace System.Diagnostics
         public string LogName { get; set; }
     }
 
-    public class EventLog
+    public class EventLog : IDisposable
     {
         private static readonly object Lock = new();
         private readonly string _logName;
@@ -74,6 +74,10 @@ namespace System.Diagnostics
         }
 
         public void Close()
+        {
+        }
+
+        public void Dispose()
         {
         }
 

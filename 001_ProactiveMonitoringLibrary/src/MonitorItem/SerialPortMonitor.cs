@@ -23,10 +23,13 @@ namespace ProactiveMonitoringLibrary.MonitorItem
                 serialPortInstance.InstanceName = item.InstanceName;
 
                 var comInfo = server.Query<MSSerial_CommInfo>().Where(x => x.InstanceName.CompareTo(serialPortInstance.InstanceName) == 0).FirstOrDefault();
-                serialPortInstance.BaudRate = comInfo.BaudRate;
-                serialPortInstance.BitsPerByte = comInfo.BitsPerByte;
-                serialPortInstance.IsBusy = comInfo.IsBusy;
-                serialPortInstance.StopBits = comInfo.StopBits;
+                if (comInfo != null)
+                {
+                    serialPortInstance.BaudRate = comInfo.BaudRate;
+                    serialPortInstance.BitsPerByte = comInfo.BitsPerByte;
+                    serialPortInstance.IsBusy = comInfo.IsBusy;
+                    serialPortInstance.StopBits = comInfo.StopBits;
+                }
 
                 serialPortInstances.Add(serialPortInstance);
             }

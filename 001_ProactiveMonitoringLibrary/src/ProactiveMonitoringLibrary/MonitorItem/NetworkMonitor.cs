@@ -53,7 +53,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem
                     .Replace("_", "#");
 
                 // For compare Win32_NetworkAdapter data,need get Win32_PnPSignedDriver.DeviceID                
-                var driver = _signedDrivers.FirstOrDefault(driver => driver.FriendlyName.CompareTo(name) == 0);
+                var driver = _signedDrivers.FirstOrDefault(driver => driver.FriendlyName?.CompareTo(name) == 0);
 
                 if (driver != null &&
                     NetworkPropertyMapping.TryGetValue(driver.DeviceID, out NetworkProperty property))

@@ -23,7 +23,10 @@ namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
         public override double GetVoltageData()
         {
             int sensorData = 0;
-            GetVoltageSensorValue(_config.BaseAddressMSB, _config.BaseAddressLSB, _config.Index, _config.Offset, ref sensorData);
+            if (!GetVoltageSensorValue(_config.BaseAddressMSB, _config.BaseAddressLSB, _config.Index, _config.Offset, ref sensorData))
+            {
+                return -1;
+            }
 
             return Math.Round((double)sensorData / 1000, 1);
         }

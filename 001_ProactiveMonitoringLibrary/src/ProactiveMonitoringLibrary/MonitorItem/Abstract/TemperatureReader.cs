@@ -2,6 +2,7 @@ using ProactiveMonitoringLibrary.DeviceProfile;
 using ProactiveMonitoringLibrary.MonitorPluginManager;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
@@ -79,9 +80,9 @@ namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
             var match = Regex.Match(responseString, @"Sensor Reading\s*:\s*([\d\.]+)");
             if (match.Success)
             {
-                if (int.TryParse(match.Groups[1].Value, out int temp))
+                if (double.TryParse(match.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double temp))
                 {
-                    return temp;
+                    return (int)temp;
                 }
             }
             return -1;

@@ -64,8 +64,8 @@ public class ChassisIntrusionWatcher : EventWatcher
                 foreach (var instance in chassisIntrusionInstances.Where(i => i.Support))
                 {
                     int checkingListIndex = _checkingList.FindIndex(c => c.Name == instance.Name);
-                    var configurationItem = _configurationList.FirstOrDefault(c => c.Name == instance.Name)!;
-                    if (configurationItem.EnableAlarm)
+                    var configurationItem = _configurationList.FirstOrDefault(c => c.Name == instance.Name);
+                    if (configurationItem is { EnableAlarm: true })
                     {
                         if (instance.Status != "OK")
                         {

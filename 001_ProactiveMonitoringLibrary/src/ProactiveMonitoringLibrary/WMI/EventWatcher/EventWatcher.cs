@@ -169,7 +169,7 @@ public class EventWatcher
                 UseShellExecute = true,
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Normal
-            });
+            })?.Dispose();
         }
         catch (Exception ex)
         {

@@ -73,6 +73,11 @@ public class NetworkWatcher : EventWatcher
                 foreach (var instance in networkInstances)
                 {
                     int i = _checkingList.FindIndex(c => c.Name == instance.Name);
+                    if (i < 0)
+                    {
+                        i = _checkingList.Count;
+                        _checkingList.Add(new() { Name = instance.Name });
+                    }
 
                     BasicAlarmConfiguration? configuration = _configurationList.FirstOrDefault(c => c.Name == instance.Name);
 

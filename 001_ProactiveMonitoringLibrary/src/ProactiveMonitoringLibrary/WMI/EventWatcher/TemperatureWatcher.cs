@@ -62,7 +62,7 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
                         var checking = _checkingList[idx];
 
                         var configuration = _configurationList.FirstOrDefault(c => c.Name == instance.Name);
-                        if (instance.Temperature >= 100 || instance.Temperature == 0)
+                        if (configuration == null || instance.Temperature >= 100 || instance.Temperature == 0)
                         {
                             continue;
                         }

@@ -61,7 +61,7 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
                         var checking = _checkingList[idx];
 
                         var configuration = _configurationList.FirstOrDefault(c => c.Name == instance.Name);
-                        if (instance.Voltage < 1.0)
+                        if (configuration == null || instance.Voltage < 1.0)
                         {
                             continue;
                         }

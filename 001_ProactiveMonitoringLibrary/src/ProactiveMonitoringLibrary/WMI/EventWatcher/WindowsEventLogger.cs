@@ -21,7 +21,7 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
 
         public void WriteToWindowsEvent(string message, EventLogEntryType type, int eventID)
         {
-            var eventLog = new EventLog(_name)
+            using var eventLog = new EventLog(_name)
             {
                 Source = _source
             };

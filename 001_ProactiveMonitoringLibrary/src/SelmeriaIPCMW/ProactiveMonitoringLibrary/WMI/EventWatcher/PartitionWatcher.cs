@@ -84,9 +84,18 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
                     foreach (var instance in partitionInstances)
                     {
                         int index = _checkingList.FindIndex(c => c.Name == instance.Name);
+                        if (index < 0)
+                        {
+                            index = _checkingList.Count;
+                            _checkingList.Add(new ThresholdAlarmChecking { Name = instance.Name! });
+                        }
                         var thresholdAlarmChecking = _checkingList[index];
 
                         var currentConfiguration = _configurationList.FirstOrDefault(c => c.Name == instance.Name);
+                        if (currentConfiguration == null)
+                        {
+                            continue;
+                        }
 
                         CheckLowerAlarm(currentConfiguration!, ref thresholdAlarmChecking, instance.Utilization!);
                         CheckUpperAlarm(currentConfiguration!, ref thresholdAlarmChecking, instance.Utilization!);

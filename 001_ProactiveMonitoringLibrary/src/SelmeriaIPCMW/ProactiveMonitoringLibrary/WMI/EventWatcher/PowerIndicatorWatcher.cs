@@ -100,10 +100,10 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
             var newConfiguration = wmiHelper.QueryFirstOrDefault<PowerIndicatorConfigurationProperty>()!;
             _powerIndicatorConfiguration = newConfiguration;
 
-            _configuration.Name = _powerIndicatorConfiguration!.Name;
-            _configuration.EnableAlarm = _powerIndicatorConfiguration.EnableAlarm;
-            _configuration.EnableEventLog = _powerIndicatorConfiguration.EnableEventLog;
-            _configuration.AlarmProgramPath = _powerIndicatorConfiguration.AlarmProgramPath;
+            _configuration.Name = _powerIndicatorConfiguration?.Name;
+            _configuration.EnableAlarm = _powerIndicatorConfiguration?.EnableAlarm == true;
+            _configuration.EnableEventLog = _powerIndicatorConfiguration?.EnableEventLog == true;
+            _configuration.AlarmProgramPath = _powerIndicatorConfiguration?.AlarmProgramPath;
         }
     }
 }

@@ -83,10 +83,15 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
                     foreach (var instance in raidInstances)
                     {
                         int index = _checkingList.FindIndex(c => c.Name == instance.Name);
+                        if (index < 0)
+                        {
+                            index = _checkingList.Count;
+                            _checkingList.Add(new BasicAlarmChecking { Name = instance.Name! });
+                        }
 
                         var currentConfiguration = _configurationList.FirstOrDefault(c => c.Name == instance.Name);
                         
-                        if (currentConfiguration!.EnableAlarm)
+                        if (currentConfiguration is { EnableAlarm: true })
                         {
                             if (instance.RedundancyStatus != "Healthy" && instance.RedundancyStatus != "Normal")
                             {
