@@ -1,4 +1,5 @@
 using ProactiveMonitoringLibrary.DeviceProfile;
+using ProactiveMonitoringLibrary.MonitorPluginManager;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,6 +10,15 @@ using System.Text.RegularExpressions;
 
 namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
 {
+    public abstract class VoltageReader
+    {
+        /* Get voltage virtual protection method */
+        public virtual double GetVoltageData()
+        {
+            return 0.0;
+        }
+    }
+
     public class SuperIOVoltageReader : VoltageReader
     {
         private readonly VoltageDeviceProfile.SuperIOConfiguration _config;
