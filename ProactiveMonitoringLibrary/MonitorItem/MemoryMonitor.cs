@@ -14,14 +14,14 @@ namespace ProactiveMonitoringLibrary.MonitorItem
         {
             Win32OperatingSystemInfo winOsInfo = new WMIHelper("root/CIMV2").Query<Win32OperatingSystemInfo>().FirstOrDefault();
             
-            MemoryProperty _memory = new MemoryProperty();
+            MemoryProperty memory = new MemoryProperty();
 
-			_memory.Name = "Physical Memory";
-			_memory.TotalSize = winOsInfo.TotalVisibleMemorySize / 1024;
-			_memory.AvailableSize = winOsInfo.FreePhysicalMemory / 1024;
-			_memory.Utilization = (int)(((double)(_memory.TotalSize - _memory.AvailableSize) / (double)_memory.TotalSize) * 100);
+			memory.Name = "Physical Memory";
+			memory.TotalSize = winOsInfo.TotalVisibleMemorySize / 1024;
+			memory.AvailableSize = winOsInfo.FreePhysicalMemory / 1024;
+			memory.Utilization = (int)(((double)(memory.TotalSize - memory.AvailableSize) / (double)memory.TotalSize) * 100);
 
-			return _memory;
+			return memory;
 		}
 
     }

@@ -10,13 +10,13 @@ namespace ProactiveMonitoringLibrary.MonitorItem
         {
             var server = new WMIHelper("root/WMI");
 
-            List<MSSerial_PortName> seriaPortNames = new List<MSSerial_PortName>();
+            List<MSSerial_PortName> serialPortNames = new List<MSSerial_PortName>();
 
-            seriaPortNames = server.Query<MSSerial_PortName>().ToList();
+            serialPortNames = server.Query<MSSerial_PortName>().ToList();
 
             List<SerialPortProperty> serialPortInstances = new List<SerialPortProperty>();
 
-            foreach (var item in seriaPortNames)
+            foreach (var item in serialPortNames)
             {
                 SerialPortProperty serialPortInstance = new SerialPortProperty();
                 serialPortInstance.Name = item.PortName;

@@ -33,7 +33,7 @@ namespace ProactiveMonitoringLibrary.MonitorPluginManager
 
     public static class IPMIManager
     {
-        public static string ExecuteIPMPCli(string arguments) => CliManager.Execute("ipmitool", arguments);
+        public static string ExecuteIPMICli(string arguments) => CliManager.Execute("ipmitool", arguments);
     }
 
     public static class RstCliManager

@@ -39,7 +39,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
         /* Get chassis intrusion status */
         public override string GetChassisIntrusionData()
         {
-            string responseString = IPMIManager.ExecuteIPMPCli(_cmd);
+            string responseString = IPMIManager.ExecuteIPMICli(_cmd);
             var match = Regex.Match(responseString, @"Assertion Events\s*:(.*)", RegexOptions.IgnoreCase);
             if (match.Success)
             {

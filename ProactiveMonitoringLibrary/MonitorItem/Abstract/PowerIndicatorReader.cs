@@ -34,7 +34,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
 
         /* SuperIO power indicator sensor library import */
         [DllImport("HwMonitor.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        public static extern bool GetPowerIndicator([In] int address, [In] int offset, [In, Out] ref int lpPowerIndecator);
+        public static extern bool GetPowerIndicator([In] int address, [In] int offset, [In, Out] ref int lpPowerIndicator);
     }
 
     public class BMCPowerIndicatorReader : PowerIndicatorReader
@@ -46,7 +46,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
             int val2 = 0;
 
             /* Get IPMI response data */
-            string responseString = IPMIManager.ExecuteIPMPCli("sdr get \"PSU1 Vin\"");
+            string responseString = IPMIManager.ExecuteIPMICli("sdr get \"PSU1 Vin\"");
             var match = Regex.Match(responseString, @"Status\s*:(.*)", RegexOptions.IgnoreCase);
             if (match.Success)
             {
@@ -56,7 +56,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
                 }
             }
 
-            responseString = IPMIManager.ExecuteIPMPCli("sdr get \"PSU2 Vin\"");
+            responseString = IPMIManager.ExecuteIPMICli("sdr get \"PSU2 Vin\"");
             match = Regex.Match(responseString, @"Status\s*:(.*)", RegexOptions.IgnoreCase);
             if (match.Success)
             {

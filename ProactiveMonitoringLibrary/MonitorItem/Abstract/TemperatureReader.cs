@@ -42,9 +42,9 @@ namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
 
         /* SuperIO temperature sensor library import */
         [DllImport("HwMonitor.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        private static extern bool GetCPUTemperatureSensorValue([In] int sioIndex, [In] int sioData, [In] int msrIndex, [In] int msrOffset, [In, Out] ref int sersorData);
+        private static extern bool GetCPUTemperatureSensorValue([In] int sioIndex, [In] int sioData, [In] int msrIndex, [In] int msrOffset, [In, Out] ref int sensorData);
         [DllImport("HwMonitor.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        private static extern bool GetMainboardTemperatureSensorValue([In] int sioIndex, [In] int sioData, [In] int index, [In, Out] ref int sersorData);
+        private static extern bool GetMainboardTemperatureSensorValue([In] int sioIndex, [In] int sioData, [In] int index, [In, Out] ref int sensorData);
     }
 
     public class BMCTemperatureReader : TemperatureReader
@@ -76,7 +76,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
         /* Get BMC temperature status */
         public override int GetTemperatureData()
         {
-            string responseString = IPMIManager.ExecuteIPMPCli(_cmd);
+            string responseString = IPMIManager.ExecuteIPMICli(_cmd);
             var match = Regex.Match(responseString, @"Sensor Reading\s*:\s*([\d\.]+)");
             if (match.Success)
             {

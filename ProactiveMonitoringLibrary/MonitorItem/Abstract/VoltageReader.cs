@@ -23,7 +23,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
     {
         private readonly VoltageDeviceProfile.SuperIOConfiguration _config;
         [DllImport("HwMonitor.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern bool GetVoltageSensorValue([In] int sioIndex, [In] int sioData, [In] int index, [In] int offset, [In, Out] ref int sersorData);
+        private static extern bool GetVoltageSensorValue([In] int sioIndex, [In] int sioData, [In] int index, [In] int offset, [In, Out] ref int sensorData);
 
         public SuperIOVoltageReader(VoltageDeviceProfile.SuperIOConfiguration config)
         {
@@ -62,7 +62,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem.Abstract
 
         public override double GetVoltageData()
         {
-            string output = MonitorPluginManager.IPMIManager.ExecuteIPMPCli(_cmd);
+            string output = MonitorPluginManager.IPMIManager.ExecuteIPMICli(_cmd);
 
             Match match = Regex.Match(output, @"Sensor Reading\s*:\s*([\d\.]+)");
             if (match.Success && double.TryParse(match.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double voltageValue))

@@ -29,9 +29,9 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
                 {
                     if (temperatureInstance.Support == true)
                     {
-                        TemperatureConfigurationProperty _temperatureConfigurationInstance = new() { Name = temperatureInstance.Name };
-                        helper.AddInstance(_temperatureConfigurationInstance);
-                        _temperatureConfigurationList.Add(_temperatureConfigurationInstance);
+                        TemperatureConfigurationProperty temperatureConfigurationInstance = new() { Name = temperatureInstance.Name };
+                        helper.AddInstance(temperatureConfigurationInstance);
+                        _temperatureConfigurationList.Add(temperatureConfigurationInstance);
                     }
                 }
             }
@@ -98,7 +98,7 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
             _configurationList.Clear();
             foreach (var item in _temperatureConfigurationList)
             {
-                ThresholdAlarmConfiguration Instance = new()
+                ThresholdAlarmConfiguration configuration = new()
                 {
                     Name = item.Name,
                     EnableLowerAlarm = item.EnableLowerAlarm,
@@ -111,7 +111,7 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
                     LowerAlarmProgramPath = item.LowerAlarmProgramPath,
                     UpperAlarmProgramPath = item.UpperAlarmProgramPath
                 };
-                _configurationList.Add(Instance);
+                _configurationList.Add(configuration);
             }
         }
     }

@@ -30,9 +30,9 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
                 {
                     if (voltageInstance.Support == true)
                     {
-                        VoltageConfigurationProperty _voltageConfigurationInstance = new() { Name = voltageInstance.Name };
-                        helper.AddInstance(_voltageConfigurationInstance);
-                        _voltageConfigurationList.Add(_voltageConfigurationInstance);
+                        VoltageConfigurationProperty voltageConfigurationInstance = new() { Name = voltageInstance.Name };
+                        helper.AddInstance(voltageConfigurationInstance);
+                        _voltageConfigurationList.Add(voltageConfigurationInstance);
                     }
                 }
             }
@@ -99,7 +99,7 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
             _configurationList.Clear();
             foreach (var item in _voltageConfigurationList)
             {
-                ThresholdAlarmConfiguration Instance = new()
+                ThresholdAlarmConfiguration configuration = new()
                 {
                     Name = item.Name,
                     EnableLowerAlarm = item.EnableLowerAlarm,
@@ -112,7 +112,7 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
                     LowerAlarmProgramPath = item.LowerAlarmProgramPath,
                     UpperAlarmProgramPath = item.UpperAlarmProgramPath
                 };
-                _configurationList.Add(Instance);
+                _configurationList.Add(configuration);
             }
         }
     }
