@@ -28,10 +28,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem
         public List<DiskProperty> GetDiskHealthStatus()
         {
             List<DiskProperty> diskInstances = new List<DiskProperty>();
-            List<DiskProperty> disks = new List<DiskProperty>();
-
-            diskInstances.Clear();
-            disks.Clear();
+            List<DiskProperty> disks;
 
             //Check Win32_SCSIController exist. If exist, that means system have VMD SCSI controller.
             Win32SCSIController vmdController = new WMIHelper("root/CIMV2").Query<Win32SCSIController>().FirstOrDefault(x => 
@@ -81,7 +78,6 @@ namespace ProactiveMonitoringLibrary.MonitorItem
                         return computedLocationID == instance.LocationID &&
                                (string.IsNullOrEmpty(instance.CommandType) || string.Equals(c.CommandTypeString, instance.CommandType, StringComparison.OrdinalIgnoreCase));
                     })
-                    .Select(c => c)
                     .FirstOrDefault();
 
                 }
@@ -96,7 +92,6 @@ namespace ProactiveMonitoringLibrary.MonitorItem
                         return computedLocationID == instance.LocationID &&
                                (string.IsNullOrEmpty(instance.CommandType) || string.Equals(c.CommandTypeString, instance.CommandType, StringComparison.OrdinalIgnoreCase));
                     })
-                    .Select(c => c)
                     .FirstOrDefault();
                 }
 

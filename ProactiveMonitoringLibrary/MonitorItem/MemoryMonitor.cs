@@ -19,7 +19,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem
 			memory.Name = "Physical Memory";
 			memory.TotalSize = winOsInfo.TotalVisibleMemorySize / 1024;
 			memory.AvailableSize = winOsInfo.FreePhysicalMemory / 1024;
-			memory.Utilization = (int)(((double)(memory.TotalSize - memory.AvailableSize) / (double)memory.TotalSize) * 100);
+			memory.Utilization = (int)(((double)(memory.TotalSize - memory.AvailableSize) / memory.TotalSize) * 100);
 
 			return memory;
 		}

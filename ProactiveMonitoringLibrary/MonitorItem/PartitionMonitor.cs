@@ -28,7 +28,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem
 
                     if (partition.TotalSize > 0)
                     {
-                        partition.Utilization = (int)(((double)(partition.TotalSize - partition.AvailableSize) / (double)partition.TotalSize) * 100);
+                        partition.Utilization = (int)(((double)(partition.TotalSize - partition.AvailableSize) / partition.TotalSize) * 100);
                     }
                     else
                     {

@@ -10,9 +10,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem
         {
             var server = new WMIHelper("root/WMI");
 
-            List<MSSerial_PortName> serialPortNames = new List<MSSerial_PortName>();
-
-            serialPortNames = server.Query<MSSerial_PortName>().ToList();
+            List<MSSerial_PortName> serialPortNames = server.Query<MSSerial_PortName>().ToList();
 
             List<SerialPortProperty> serialPortInstances = new List<SerialPortProperty>();
 

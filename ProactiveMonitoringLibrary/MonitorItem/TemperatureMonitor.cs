@@ -55,7 +55,7 @@ namespace ProactiveMonitoringLibrary.MonitorItem
                     var tempReader = config.Method switch
                     {
                         "SuperIO" => (TemperatureReader)new SuperIOTemperatureReader(TemperatureDeviceProfile.ReadSuperIOConfiguration(temp.Name, _jsonReader)),
-                        "BMC" => (TemperatureReader)new BMCTemperatureReader(temp.Name),
+                        "BMC" => new BMCTemperatureReader(temp.Name),
                         _ => null
                     };
 

@@ -125,24 +125,23 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
         private void UpdateConfiguration()
         {
             var wmiHelper = new WMIHelper("root/SelmeriaIPC");
-            var newConfigurationList = wmiHelper.Query<PartitionConfigurationProperty>().ToList();
-            _partitionConfigurationList = newConfigurationList;
+            _partitionConfigurationList = wmiHelper.Query<PartitionConfigurationProperty>().ToList();
 
             _configurationList.Clear();
-            foreach (var _partitionConfiguration in _partitionConfigurationList)
+            foreach (var partitionConfiguration in _partitionConfigurationList)
             {
                 ThresholdAlarmConfiguration config = new ThresholdAlarmConfiguration
                 {
-                    Name = _partitionConfiguration.Name!,
-                    EnableLowerAlarm = _partitionConfiguration.EnableLowerAlarm,
-                    EnableUpperAlarm = _partitionConfiguration.EnableUpperAlarm,
-                    EnableGracePeriod = _partitionConfiguration.EnableGracePeriod,
-                    EnableEventLog = _partitionConfiguration.EnableEventLog,
-                    LowerThreshold = _partitionConfiguration.LowerThreshold,
-                    UpperThreshold = _partitionConfiguration.UpperThreshold,
-                    GracePeriod = _partitionConfiguration.GracePeriod,
-                    LowerAlarmProgramPath = _partitionConfiguration.LowerAlarmProgramPath,
-                    UpperAlarmProgramPath = _partitionConfiguration.UpperAlarmProgramPath
+                    Name = partitionConfiguration.Name!,
+                    EnableLowerAlarm = partitionConfiguration.EnableLowerAlarm,
+                    EnableUpperAlarm = partitionConfiguration.EnableUpperAlarm,
+                    EnableGracePeriod = partitionConfiguration.EnableGracePeriod,
+                    EnableEventLog = partitionConfiguration.EnableEventLog,
+                    LowerThreshold = partitionConfiguration.LowerThreshold,
+                    UpperThreshold = partitionConfiguration.UpperThreshold,
+                    GracePeriod = partitionConfiguration.GracePeriod,
+                    LowerAlarmProgramPath = partitionConfiguration.LowerAlarmProgramPath,
+                    UpperAlarmProgramPath = partitionConfiguration.UpperAlarmProgramPath
                 };
                 _configurationList.Add(config);
             }

@@ -44,22 +44,21 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
             try
             {
                 UpdateConfiguration();
-                var configuration = _configuration;
 
                 if (powerIndicatorInstance != null && powerIndicatorInstance.Support)
                 {
-                    if (configuration.EnableAlarm)
+                    if (_configuration.EnableAlarm)
                     {
                         if (powerIndicatorInstance.PowerModule1 == "Failed")
                         {
-                            if (configuration.EnableEventLog)
+                            if (_configuration.EnableEventLog)
                             {
                                 Console.WriteLine("Power Module 1 has failed. Please check the status of the power module as soon as possible.");
                                 Logger.WriteToWindowsEvent("Power Module 1 has failed. Please check the status of the power module as soon as possible.", EventLogEntryType.Warning, (int)EventID.PowerModuleStatus);
                             }
-                            if (!_alarmFlag[0] && !string.IsNullOrWhiteSpace(configuration.AlarmProgramPath))
+                            if (!_alarmFlag[0] && !string.IsNullOrWhiteSpace(_configuration.AlarmProgramPath))
                             {
-                                ExecuteAlarmOutput(configuration.AlarmProgramPath!);
+                                ExecuteAlarmOutput(_configuration.AlarmProgramPath!);
                                 _alarmFlag[0] = true;
                             }
                         }
@@ -70,14 +69,14 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
 
                         if (powerIndicatorInstance.PowerModule2 == "Failed")
                         {
-                            if (configuration.EnableEventLog)
+                            if (_configuration.EnableEventLog)
                             {
                                 Console.WriteLine("Power Module 2 has failed. Please check the status of the power module as soon as possible.");
                                 Logger.WriteToWindowsEvent("Power Module 2 has failed. Please check the status of the power module as soon as possible.", EventLogEntryType.Warning, (int)EventID.PowerModuleStatus);
                             }
-                            if (!_alarmFlag[1] && !string.IsNullOrWhiteSpace(configuration.AlarmProgramPath))
+                            if (!_alarmFlag[1] && !string.IsNullOrWhiteSpace(_configuration.AlarmProgramPath))
                             {
-                                ExecuteAlarmOutput(configuration.AlarmProgramPath!);
+                                ExecuteAlarmOutput(_configuration.AlarmProgramPath!);
                                 _alarmFlag[1] = true;
                             }
                         }
@@ -97,8 +96,7 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
         private void UpdateConfiguration()
         {
             var wmiHelper = new WMIHelper("root/SelmeriaIPC");
-            var newConfiguration = wmiHelper.QueryFirstOrDefault<PowerIndicatorConfigurationProperty>()!;
-            _powerIndicatorConfiguration = newConfiguration;
+            _powerIndicatorConfiguration = wmiHelper.QueryFirstOrDefault<PowerIndicatorConfigurationProperty>();
 
             _configuration.Name = _powerIndicatorConfiguration?.Name;
             _configuration.EnableAlarm = _powerIndicatorConfiguration?.EnableAlarm == true;

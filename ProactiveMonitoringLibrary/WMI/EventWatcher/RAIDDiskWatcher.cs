@@ -126,18 +126,17 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
         private void UpdateConfiguration()
         {
             var wmiHelper = new WMIHelper("root/SelmeriaIPC");
-            var newConfigurationList = wmiHelper.Query<RAIDDiskConfigurationProperty>().ToList();
-            _raidDiskConfigurationList = newConfigurationList;
+            _raidDiskConfigurationList = wmiHelper.Query<RAIDDiskConfigurationProperty>().ToList();
 
             _configurationList.Clear();
-            foreach (var _raidDiskConfiguration in _raidDiskConfigurationList)
+            foreach (var raidDiskConfiguration in _raidDiskConfigurationList)
             {
                 BasicAlarmConfiguration config = new BasicAlarmConfiguration
                 {
-                    Name = _raidDiskConfiguration.Name!,
-                    EnableAlarm = _raidDiskConfiguration.EnableAlarm,
-                    EnableEventLog = _raidDiskConfiguration.EnableEventLog,
-                    AlarmProgramPath = _raidDiskConfiguration.AlarmProgramPath
+                    Name = raidDiskConfiguration.Name!,
+                    EnableAlarm = raidDiskConfiguration.EnableAlarm,
+                    EnableEventLog = raidDiskConfiguration.EnableEventLog,
+                    AlarmProgramPath = raidDiskConfiguration.AlarmProgramPath
                 };
                 _configurationList.Add(config);
             }

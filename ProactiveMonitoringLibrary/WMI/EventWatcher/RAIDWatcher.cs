@@ -126,18 +126,17 @@ namespace ProactiveMonitoringLibrary.WMI.EventWatcher
         private void UpdateConfiguration()
         {
             var wmiHelper = new WMIHelper("root/SelmeriaIPC");
-            var newConfigurationList = wmiHelper.Query<RAIDConfigurationProperty>().ToList();
-            _raidConfigurationList = newConfigurationList;
+            _raidConfigurationList = wmiHelper.Query<RAIDConfigurationProperty>().ToList();
 
             _configurationList.Clear();
-            foreach (var _raidConfiguration in _raidConfigurationList)
+            foreach (var raidConfiguration in _raidConfigurationList)
             {
                 BasicAlarmConfiguration config = new BasicAlarmConfiguration
                 {
-                    Name = _raidConfiguration.Name!,
-                    EnableAlarm = _raidConfiguration.EnableAlarm,
-                    EnableEventLog = _raidConfiguration.EnableEventLog,
-                    AlarmProgramPath = _raidConfiguration.AlarmProgramPath
+                    Name = raidConfiguration.Name!,
+                    EnableAlarm = raidConfiguration.EnableAlarm,
+                    EnableEventLog = raidConfiguration.EnableEventLog,
+                    AlarmProgramPath = raidConfiguration.AlarmProgramPath
                 };
                 _configurationList.Add(config);
             }
